@@ -11,6 +11,8 @@ namespace Sol
 		QUADSE = 3,
 		TRIGS = 4,
 		TRIGE = 5,
-		TRIGSE = 6
+		TRIGSE = 6,
+		Hermite = 7,
+		Instant = 8
 	}
 }

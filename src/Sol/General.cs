@@ -66,6 +66,15 @@ namespace Sol
 			fconst = 3.1415927f/time;
 			return CalcTrigSE;
 		}
+		private Fcn InitHermite()
+		{
+			fconst = 1/time;
+			return CalcHermite;
+		}
+		private Fcn InitInstant()
+		{
+			return CalcInstant;
+		}
 
 		private float CalcLinear(float t)
 		{
@@ -98,6 +107,17 @@ namespace Sol
 		{
 			return dist/2*(1-(float)Math.Cos(t*fconst));
 		}
+		private float CalcHermite(float t)
+		{
+			// The cubic Hermite ease 3s^2 - 2s^3 with s = t/time, flat at both ends.
+			float s = t*fconst;
+			return dist*s*s*(3-2*s);
+		}
+		private float CalcInstant(float t)
+		{
+			// The whole distance at once; the AnimVar still runs for its time.
+			return dist;
+		}
 		
 		public void Save(BinaryWriter file)
 		{
@@ -119,6 +139,10 @@ namespace Sol
 				file.Write((byte)5);
 			else if(afcn == CalcTrigSE)
 				file.Write((byte)6);
+			else if(afcn == CalcHermite)
+				file.Write((byte)7);
+			else if(afcn == CalcInstant)
+				file.Write((byte)8);
 		}
 		public MathCurve(BinaryReader file)
 		{
@@ -147,6 +171,12 @@ namespace Sol
 					break;
 				case 6:
 					afcn = InitTrigSE();
+					break;
+				case 7:
+					afcn = InitHermite();
+					break;
+				case 8:
+					afcn = InitInstant();
 					break;
 			}
 		}
@@ -178,6 +208,12 @@ namespace Sol
 					break;
 				case AnimType.TRIGSE:
 					afcn = InitTrigSE();
+					break;
+				case AnimType.Hermite:
+					afcn = InitHermite();
+					break;
+				case AnimType.Instant:
+					afcn = InitInstant();
 					break;
 			}
 			
