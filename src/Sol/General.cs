@@ -10,11 +10,12 @@ namespace Sol
 		public static int floor(float f)
 		{
 			fi.f = f;
-			// The sign bit of the float's bits subtracts 1 for negative input, turning truncation
-			// into floor: -2.5 truncates to -2 and becomes -3. A negative whole number such as -2
-			// also drops to -3. The static fi field makes this unsafe to call from more than one
-			// thread.
-			return ((int)f) + (fi.i >> 31);
+			// The sign bit of the float's bits subtracts 1 for negative input with a fraction,
+			// turning truncation into floor: -2.5 truncates to -2 and becomes -3, while a whole
+			// number such as -2 stays. The static fi field makes this unsafe to call from more
+			// than one thread.
+			int i = (int)f;
+			return i == f ? i : i + (fi.i >> 31);
 		}
 	}
 

@@ -112,18 +112,18 @@ namespace Sol {
 		#region Helpers
 		/// <summary>
 		/// Flushes before the next vertex would overflow the buffer. List types flush only at a
-		/// whole primitive boundary, so for a triangle list with pos at 598 the buffer is flushed
-		/// first and the three vertices of the next triangle all land in the same batch. Strips and
-		/// fans instead carry their shared vertices over so the shape stays joined.
+		/// whole primitive boundary, so for a triangle list the buffer is flushed at pos 600 and
+		/// the three vertices of the next triangle all land in the same batch. Strips and fans
+		/// instead carry their shared vertices over so the shape stays joined.
 		/// </summary>
 		void FlushIfNecessary() {
 			switch(ptype) {
 				case PrimitiveType.PointList:
 					if(pos >= bsize) Flush(); break;
 				case PrimitiveType.LineList:
-					if(pos + 1 >= bsize) Flush(); break;
+					if(pos % 2 == 0 && pos + 1 >= bsize) Flush(); break;
 				case PrimitiveType.TriangleList:
-					if(pos + 2 >= bsize) Flush(); break;
+					if(pos % 3 == 0 && pos + 2 >= bsize) Flush(); break;
 				case PrimitiveType.LineStrip:
 					if(pos >= bsize) SplitStrip(1); break;
 				case PrimitiveType.TriangleStrip:
