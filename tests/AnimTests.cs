@@ -100,6 +100,9 @@ public class AnimTests
 		Assert.Equal(5f, read.Val, 4);
 		read.Reset();
 		Assert.Equal(3.5f, read.Val, 4);
+		v.Update(0.5f);
+		v.Reset();
+		Assert.Equal(3.5f, v.Val, 4);
 
 		v.Cut();
 		Assert.False(v.Active);

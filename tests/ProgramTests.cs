@@ -79,6 +79,15 @@ public class ProgramTests
 				m.Frame(0.1f, false);
 			Assert.Equal(1, test.data[1].trial);
 			Assert.Equal(-1, test.data[1].numhit);
+			while (test.trial < 3)
+				m.Frame(0.1f, false);
+			int shown = 0;
+			for (int i = 0; i < 7; i++)
+			{
+				m.Frame(0.02f, true);
+				shown += Ink(m, 699, 523, 3, 5) ? 1 : 0;
+			}
+			Assert.Equal(test.thisfdisp, shown);
 			while (m.Top == test)
 				m.Frame(0.1f, false);
 			Assert.IsType<Results>(m.Top);
