@@ -51,12 +51,7 @@ namespace Microsoft.Xna.Framework
 		}
 		protected virtual void LoadContent() { }
 		protected virtual void UnloadContent() { }
-		protected virtual void Update(GameTime gameTime)
-		{
-			foreach (IGameComponent component in Components)
-				if (component is GameComponent)
-					((GameComponent)component).Update(gameTime);
-		}
+		protected virtual void Update(GameTime gameTime) { }
 		protected virtual void Draw(GameTime gameTime) { }
 
 		public void Exit()
@@ -144,7 +139,6 @@ namespace Microsoft.Xna.Framework
 	{
 		public GameComponent(Game game) { }
 		public virtual void Initialize() { }
-		public virtual void Update(GameTime gameTime) { }
 	}
 
 	public enum PlayerIndex { One, Two, Three, Four }

@@ -237,7 +237,7 @@ namespace Microsoft.Xna.Framework.Graphics
 
 	public class EffectTechnique
 	{
-		public EffectTechnique() { Passes = new EffectPassCollection(); }
+		internal EffectTechnique() { Passes = new EffectPassCollection(); }
 		public EffectPassCollection Passes { get; private set; }
 	}
 
