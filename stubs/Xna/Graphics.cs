@@ -77,7 +77,11 @@ namespace Microsoft.Xna.Framework.Graphics
 			object data = vertexData;
 			VertexPositionColor[] pc = data as VertexPositionColor[];
 			VertexPositionColorTexture[] pct = data as VertexPositionColorTexture[];
-			int n = vertexData.Length - vertexOffset;
+			// Only the vertices that the primitives use are read, not the rest of the caller's buffer.
+			int n = primitiveType == PrimitiveType.PointList ? primitiveCount
+				: primitiveType == PrimitiveType.LineList ? 2 * primitiveCount
+				: primitiveType == PrimitiveType.LineStrip ? primitiveCount + 1
+				: primitiveType == PrimitiveType.TriangleList ? 3 * primitiveCount : primitiveCount + 2;
 			PointF[] points = new PointF[n];
 			Color[] colors = new Color[n];
 			for (int i = 0; i < n; i++)
