@@ -94,13 +94,18 @@ public class AnimTests
 		v.Save(new BinaryWriter(saved));
 		saved.Position = 0;
 		Var read = new Var(0, 0, 5);
+		read.Add(new AnimVar(3, 1, AnimType.LINEAR)).Update(0.5f);
 		read.Load(new BinaryReader(saved));
+		Assert.Single(read.data);
 		Assert.Equal(3.5f, read.Val, 4);
 		read.Update(0.5f);
 		Assert.Equal(5f, read.Val, 4);
 		read.Reset();
 		Assert.Equal(3.5f, read.Val, 4);
 		v.Update(0.5f);
+		v.Reset();
+		Assert.Equal(3.5f, v.Val, 4);
+		v.Update(2);
 		v.Reset();
 		Assert.Equal(3.5f, v.Val, 4);
 

@@ -30,6 +30,14 @@ public class BodyTests
 		Near(new Vector2(0.5f, 0), ball.Collide(box));
 		Near(new Vector2(-0.5f, 0), box.Collide(ball));
 		Assert.Null(new CircleHL(unit, new Vector2(2.5f, 0)).Collide(box));
+
+		Convex wide = new Convex(new[] { new Vector2(-2, -1), new Vector2(2, -1), new Vector2(2, 1), new Vector2(-2, 1) });
+		ConvexHL flat = new ConvexHL(wide, Vector2.Zero), turned = new ConvexHL(wide, new Vector2(3.5f, 0)) { rot = MathHelper.Pi };
+		turned.UpdateLocal();
+		Near(new Vector2(-0.5f, 0), flat.Collide(turned));
+		Assert.Equal(2f, flat.ProjLen(new Vector2(1, -1e-7f)), 4);
+		Near(new Vector2(2, -1), flat.MaxProjPt(new Vector2(1, -1e-7f)));
+		Near(new Vector2(2, -1), flat.ClosestPt(new Vector2(10, -1e-6f)));
 	}
 
 	[Fact]

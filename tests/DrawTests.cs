@@ -1,5 +1,6 @@
 using Microsoft.Xna.Framework;
 using Microsoft.Xna.Framework.Graphics;
+using Sol.Body;
 using Sol.Shader;
 using Xunit;
 
@@ -30,6 +31,19 @@ public class DrawTests
 			m.pdraw.End();
 			for (int x = 1; x < 1398; x++)
 				Assert.Equal(Argb(Color.Black), m.Pixel(x, 510).ToArgb());
+
+			m.gd.Clear(Color.Black);
+			Vector2[] corners = { new Vector2(-50, -20), new Vector2(50, -20), new Vector2(50, 20), new Vector2(-50, 20) };
+			Rigid rigid = new Rigid(new Vector2(300, 800));
+			rigid.AddBody(new Convex(corners), Vector2.Zero);
+			rigid.Update();
+			rigid.Draw(m.pdraw);
+			Rigid simple = new Rigid(new Vector2(800, 800));
+			simple.AddBody(new Convex(new Vector2(800, 800), corners), Vector2.Zero);
+			simple.DrawSimple(m.pdraw);
+			foreach (int x in new[] { 300, 800 })
+				foreach (System.Drawing.Color seen in new[] { m.Pixel(x - 3, 800), m.Pixel(x + 3, 800), m.Pixel(x, 780), m.Pixel(x, 820) })
+					Assert.NotEqual(Argb(Color.Black), seen.ToArgb());
 		}
 	}
 
@@ -70,6 +84,18 @@ public class DrawTests
 			m.sddraw.End();
 			for (int k = 0; k < 201; k++)
 				Assert.Equal(Argb(Color.White), m.Pixel(k % 100 * 12 + 3, 600 + k / 100 * 12 + 3).ToArgb());
+
+			m.sddraw.Begin(PrimitiveType.TriangleStrip);
+			for (int v = 0; v < 700; v++)
+				m.sddraw.AddVertex(new Vector3(v / 2 * 4, 900 + v % 2 * 20, 0), Vector2.Zero, v < 2 ? Color.Red : Color.Blue);
+			m.sddraw.End();
+			Assert.Equal(Argb(Color.Blue), m.Pixel(1197, 905).ToArgb());
+			m.sddraw.Begin(PrimitiveType.TriangleFan);
+			m.sddraw.AddVertex(new Vector3(1197, 1040, 0), Vector2.Zero, Color.Blue);
+			for (int v = 1; v < 700; v++)
+				m.sddraw.AddVertex(new Vector3(v * 2 - 2, 930, 0), Vector2.Zero, v == 1 ? Color.Red : Color.Blue);
+			m.sddraw.End();
+			Assert.Equal(Argb(Color.Blue), m.Pixel(1197, 935).ToArgb());
 		}
 	}
 }

@@ -110,6 +110,8 @@ public class EngineTests
 			Assert.Equal(new[] { m.unifont.MeasureString("Press ").X, 0, 39, 6 }, Parts(popup.img[0]));
 			Assert.Equal(new[] { 0, m.unifont.MeasureString("Press      to go").Y, 44, 18 }, Parts(popup.img[1]));
 			Assert.Equal(2, popup.img.Count);
+			Vector2 size = m.unifont.MeasureString("Centre me") * 2;
+			Assert.Equal(new Vector2(640, 360), new PopupMessageScene("Centre me", m.unifont, 2).textpos + size / 2);
 
 			m.AddScene(popup);
 			m.Wait(0.6f);

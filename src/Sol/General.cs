@@ -527,7 +527,7 @@ namespace Sol
 
 		public void Save(BinaryWriter file)
 		{
-			// Saving also snapshots the state for Reset; Reset restores data but not offset.
+			// Saving also snapshots the state for Reset.
 			resetoffset = offset;
 			resetdata = new System.Collections.Generic.List<AnimVar>();
 			file.Write(offset);
@@ -540,6 +540,7 @@ namespace Sol
 		}
 		public void Reset()
 		{
+			offset = resetoffset;
 			data.Clear();
 			foreach(AnimVar av in resetdata)
 				data.Add(av.Copy());
@@ -547,12 +548,12 @@ namespace Sol
 		public void Load(BinaryReader file)
 		{
 			resetoffset = offset = file.ReadSingle();
+			data.Clear();
 			resetdata = new System.Collections.Generic.List<AnimVar>();
 			int n,count = file.ReadInt32();
 			for(n = 0; n < count; n++)
 			{
 				data.Add(new AnimVar(file));
-				// data is appended to, not cleared, so indexing by n assumes it started empty.
 				resetdata.Add(data[n].Copy());
 			}
 		}

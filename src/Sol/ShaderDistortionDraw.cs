@@ -153,16 +153,18 @@ namespace Sol {
 		/// <summary>
 		/// Draws the strip so far, then copies the last magicNum vertices to the start so the next
 		/// batch continues from them. With a full 600-vertex triangle strip, 598 triangles are
-		/// drawn and vertices 598 and 599 become 0 and 1. Only position and texture coordinate are
-		/// copied; colour keeps the old slot's value.
+		/// drawn and vertices 598 and 599 become 0 and 1, with their position, texture coordinate
+		/// and colour.
 		/// </summary>
 		void SplitStrip(int magicNum) {
 			device.DrawUserPrimitives<VertexPositionColorTexture>(ptype, vdata, 0, pos - magicNum);
 			vdata[0].Position = vdata[pos-magicNum].Position;
 			vdata[0].TextureCoordinate = vdata[pos - magicNum].TextureCoordinate;
+			vdata[0].Color = vdata[pos - magicNum].Color;
 			if(ptype == PrimitiveType.TriangleStrip) {
 				vdata[1].Position = vdata[pos-1].Position;
 				vdata[1].TextureCoordinate = vdata[pos - 1].TextureCoordinate;
+				vdata[1].Color = vdata[pos - 1].Color;
 			}
 			pos = magicNum;
 		}
@@ -175,6 +177,7 @@ namespace Sol {
 			device.DrawUserPrimitives<VertexPositionColorTexture>(ptype, vdata, 0, pos - 2);
 			vdata[1].Position = vdata[pos-1].Position;
 			vdata[1].TextureCoordinate = vdata[pos - 1].TextureCoordinate;
+			vdata[1].Color = vdata[pos - 1].Color;
 			pos = 2;
 		}
 		#endregion

@@ -489,7 +489,7 @@ namespace Sol.Body
 		{
 			foreach (Rigid body in data0)
 				body.Draw(pdraw);
-			pdraw.Begin(PrimitiveType.LineList);
+			pdraw.Begin(PrimitiveType.LineStrip);
 			pdraw.AddVertex(new Vector3(pos.X - 3, pos.Y - 3, 0), Color.White);
 			pdraw.AddVertex(new Vector3(pos.X + 3, pos.Y - 3, 0), Color.White);
 			pdraw.AddVertex(new Vector3(pos.X + 3, pos.Y + 3, 0), Color.White);
@@ -510,7 +510,7 @@ namespace Sol.Body
 				for (n = 0; n < count2; n++)
 				{
 					co = data2[n].shape.n;
-					pdraw.Begin(PrimitiveType.LineList);
+					pdraw.Begin(PrimitiveType.LineStrip);
 					for (i = 0; i < co; i++)
 						pdraw.AddVertex(new Vector3(data2[n].Vertex(i),0),
 							new Color((co - i) / (float)co, 1 - 2 * Math.Abs(i - co / 2) / (float)co, i / (float)co));
@@ -523,7 +523,7 @@ namespace Sol.Body
 		}
 		public void DrawSimple(PrimitiveDraw pdraw)
 		{
-			pdraw.Begin(PrimitiveType.LineList);
+			pdraw.Begin(PrimitiveType.LineStrip);
 			pdraw.AddVertex(new Vector3(pos.X - 3, pos.Y - 3, 0), Color.White);
 			pdraw.AddVertex(new Vector3(pos.X + 3, pos.Y - 3, 0), Color.White);
 			pdraw.AddVertex(new Vector3(pos.X + 3, pos.Y + 3, 0), Color.White);
@@ -542,7 +542,7 @@ namespace Sol.Body
 			for(n = 0; n < count2; n++)
 			{
 				count = data2[n].shape.n;
-				pdraw.Begin(PrimitiveType.LineList);
+				pdraw.Begin(PrimitiveType.LineStrip);
 				for(b = 0; b < count; b++)
 					pdraw.AddVertex(new Vector3(data2[n].shape.vx[b],0),
 						new Color((count - b) / (float)count, 1 - 2 * Math.Abs(b - count / 2) / (float)count, b / (float)count));

@@ -109,7 +109,7 @@ namespace Sol.Body
 
             // Starts from an estimate of the sector, as if the sides were evenly spaced, then
             // walks to the true vertex.
-            int i = (int)(la * r2Pi * shape.n);
+            int i = (int)(la * r2Pi * shape.n) % shape.n;
 
             if (la > Max(i))          //costs more for clockwise
             {
@@ -145,7 +145,7 @@ namespace Sol.Body
 
             // Same vertex search as ProjLen, but it returns the world vertex instead of its
             // projected length.
-            int i = (int)(la * r2Pi * shape.n);
+            int i = (int)(la * r2Pi * shape.n) % shape.n;
 
             if (la > Max(i))          //costs more for clockwise
             {
@@ -180,7 +180,7 @@ namespace Sol.Body
 
             // Starts near the vertex whose sector faces pt, then climbs toward nearer neighbours;
             // returns a vertex, never a point on an edge.
-            int i = (int)(la * r2Pi * shape.n);
+            int i = (int)(la * r2Pi * shape.n) % shape.n;
 
             int j;
             float x, y, z;

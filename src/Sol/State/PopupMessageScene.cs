@@ -143,9 +143,9 @@ namespace Sol.State
 				charIndex++;
 			}
 			this.text = allText.ToString();
-			// Centres the text on a 1280x720 area; dividing by 2*scale rather than 2 assumes the
-			// position is later scaled with the text.
-			this.textpos = (new Vector2(1280f, 720f) - this.font.MeasureString(this.text)) / (2f * this.scale);
+			// Centres the scaled text on a 1280x720 area; DrawString scales the text but not its
+			// position.
+			this.textpos = (new Vector2(1280f, 720f) - this.font.MeasureString(this.text) * this.scale) / 2f;
 		}
 		public override void LoadContent() {
 			if (PopupMessageScene.btnfont == null) {
