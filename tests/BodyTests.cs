@@ -20,11 +20,13 @@ public class BodyTests
 		CircleHL a = new CircleHL(unit, Vector2.Zero);
 		Near(new Vector2(-0.5f, 0), a.Collide(new CircleHL(unit, new Vector2(1.5f, 0))));
 		Assert.Null(a.Collide(new CircleHL(unit, new Vector2(2.5f, 0))));
+		Assert.Equal(Vector2.Zero, a.Collide(new CircleHL(unit, Vector2.Zero)));
 
 		ConvexHL box = new ConvexHL(square, Vector2.Zero);
 		Near(new Vector2(-0.5f, 0), box.Collide(new ConvexHL(square, new Vector2(1.5f, 0))));
 		Near(new Vector2(0, 0.25f), new ConvexHL(square, new Vector2(0, 1.75f)).Collide(box));
 		Assert.Null(box.Collide(new ConvexHL(square, new Vector2(0, 2.5f))));
+		Assert.Equal(Vector2.Zero, box.Collide(new ConvexHL(square, Vector2.Zero)));
 
 		CircleHL ball = new CircleHL(unit, new Vector2(1.5f, 0));
 		Near(new Vector2(0.5f, 0), ball.Collide(box));
@@ -77,6 +79,14 @@ public class BodyTests
 		other.pos = new Vector2(20, 0);
 		other.Update();
 		Assert.False(parent.Hit(other));
+
+		Rigid wall = new Rigid(Vector2.Zero), mover = new Rigid(new Vector2(1.8f, 0));
+		wall.AddBody(square, Vector2.Zero);
+		wall.AddBody(square, new Vector2(1.8f, -1.5f));
+		mover.AddBody(square, Vector2.Zero);
+		wall.Update();
+		mover.Update();
+		Near(new Vector2(0, -0.5f), wall.Collide(mover, Vector2.Normalize(new Vector2(-1, -1))));
 	}
 
 	[Fact]

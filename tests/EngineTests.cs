@@ -63,6 +63,16 @@ public class EngineTests
 		}
 	}
 
+	class Broken : Scene
+	{
+		public override void Draw() { }
+		public override bool Save(BinaryWriter file)
+		{
+			file.Write((byte)0);
+			throw new IOException("The disk is full.");
+		}
+	}
+
 	static void Frames(Headless m)
 	{
 		m.Frame(0.05f, false);
@@ -85,7 +95,8 @@ public class EngineTests
 			Frames(m);
 			Assert.Equal(42, Assert.IsType<Saved>(Assert.Single(m.scenes)).value);
 
-			using (BinaryWriter other = new BinaryWriter(File.Create(Path.Combine(Headless.Data("SavedGames"), "Unseen", m.savefile))))
+			string path = Path.Combine(Headless.Data("SavedGames"), "Unseen", m.savefile);
+			using (BinaryWriter other = new BinaryWriter(File.Create(path)))
 			{
 				other.Write("Other Save Data:");
 				other.Write((byte)1);
@@ -94,7 +105,29 @@ public class EngineTests
 			}
 			m.Load();
 			Frames(m);
+			Saved kept = Assert.IsType<Saved>(Assert.Single(m.scenes));
+			Assert.Equal(42, kept.value);
+
+			using (BinaryWriter cut = new BinaryWriter(File.Create(path)))
+			{
+				cut.Write("Unseen Save Data:");
+				cut.Write((byte)0);
+				cut.Write((short)5);
+			}
+			m.Load();
+			Frames(m);
+			Assert.Same(kept, Assert.Single(m.scenes));
+
+			m.Save();
+			Frames(m);
+			m.AddScene(new Broken());
+			m.Save();
+			Frames(m);
+			m.Load();
+			Frames(m);
 			Assert.Equal(42, Assert.IsType<Saved>(Assert.Single(m.scenes)).value);
+			m.RemoveAllScenes();
+			m.Frame();
 		}
 	}
 

@@ -187,6 +187,17 @@ public class ProgramTests
 			m.Frame();
 			m.Frame(Keys.F1);
 			Assert.NotSame(looping, Assert.Single(m.scenes));
+			Tester3 fresh = (Tester3)m.Top;
+			for (int i = 0; i < 230 && fresh.thisnum < 0; i++)
+				m.Frame(0.1f, false);
+			Assert.InRange(fresh.thisnum, 0, 9);
+			int shown = 0;
+			for (int i = 0; i < 7; i++)
+			{
+				m.Frame(0.02f, true);
+				shown += Ink(m, 699, 523, 3, 5) ? 1 : 0;
+			}
+			Assert.Equal(fresh.thisfdisp, shown);
 			looping.control = true;
 			looping.data.Add(new TestData(3, 8, 6, 1, 2));
 			MemoryStream saved = new MemoryStream();

@@ -15,7 +15,7 @@ namespace SP_Experiment3 {
 		public const int ntrials = 25;
 		public const int nwait = 2;
 		public const int numframesdispnum = 5;
-		public const float nt1 = 7f, nt2 = 0f;
+		public const float nt1 = 7f, nt2 = 4f;
 		public const float nspeed = 200f;
 		public static Texture2D bkgimg = null;
 		public static bool citup = false;
@@ -62,10 +62,13 @@ namespace SP_Experiment3 {
 				thisbkg = nextbkg;
 			}
 			t -= dt;
-			// When t goes below zero it wraps back up by nt1 (7 s). This wrap means the
-			// non-stimulus branch of Draw only sees t in roughly (-dt, 0].
-			if(t < -0)
-				t += nt1;
+			// When t goes below -nt2 it wraps back up by nt1 + nt2 (11 s), so the non-stimulus
+			// branch of Draw sees t in (-nt2, 0], and the digit for the next cycle is picked.
+			if(t < -nt2)
+			{
+				t += nt1 + nt2;
+				nextnum = rand.Next(0, 10);
+			}
 			return true;
 		}
 		

@@ -500,6 +500,11 @@ namespace Sol
           if (n <= 0)
              return;
 
+          CullMode cm = device.RenderState.CullMode;
+          // The two sides swap as the ribbon turns, which flips triangle winding, so culling is
+          // off for every draw of the ribbon, including flushes of a full buffer, and restored
+          // afterwards.
+          device.RenderState.CullMode = CullMode.None;
           Begin(PrimitiveType.TriangleStrip);
 
           Vector3 last = data[0].vertex, last2;
@@ -523,10 +528,6 @@ namespace Sol
           AddVertex(last + data[n].width * new Vector3(-ortho.Y, ortho.X, ortho.Z), data[n].color);
           AddVertex(last + data[n].width * new Vector3(ortho.Y, -ortho.X, ortho.Z), data[n].color);
 
-          CullMode cm = device.RenderState.CullMode;
-          // The two sides swap as the ribbon turns, which flips triangle winding, so culling is
-          // off for the draw in End and restored afterwards.
-          device.RenderState.CullMode = CullMode.None;
           End();
           device.RenderState.CullMode = cm;
        }

@@ -51,6 +51,8 @@ namespace Sol {
 					vdec.Dispose();
 				if(effect != null)
 					effect.Dispose();
+				if(beffect != null)
+					beffect.Dispose();
 				isDisposed = true;
 			}
 		}
@@ -207,6 +209,10 @@ namespace Sol {
 			int num = data.Length - 1;
 			if(num <= 0) return;
 
+			// Culling is turned off for every draw of the strip, including flushes of a full
+			// buffer, because the strip's winding depends on which way the path turns.
+			var oldcm = device.RenderState.CullMode;
+			device.RenderState.CullMode = CullMode.None;
 			Begin(PrimitiveType.TriangleStrip);
 			Vector3 vlst = data[0].vertex, v, n;
 			Vector3 nn = Vector3.Normalize(data[1].vertex - vlst);
@@ -224,10 +230,6 @@ namespace Sol {
 			AddVertex(vlst + data[num].width * new Vector3(-nn.Y, nn.X, nn.Z), data[num].color);
 			AddVertex(vlst + data[num].width * new Vector3(nn.Y, -nn.X, nn.Z), data[num].color);
 
-			// Culling is turned off during the draw because the strip's winding depends on which
-			// way the path turns.
-			var oldcm = device.RenderState.CullMode;
-			device.RenderState.CullMode = CullMode.None;
 			End();
 			device.RenderState.CullMode = oldcm;
 		}

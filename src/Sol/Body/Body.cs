@@ -139,9 +139,9 @@ namespace Sol.Body
 			float dist = Radius + hit.Radius - v.Length();
 			if(dist <= 0)
 				return null;
-			// The push points from the other circle toward this one; coincident centres give a
-			// zero-length vector to normalize.
-			return dist*Vector2.Normalize(v);
+			// The push points from the other circle toward this one; coincident centres have no
+			// such direction and give zero, as two convex shapes do.
+			return v == Vector2.Zero ? Vector2.Zero : dist*Vector2.Normalize(v);
 		}
 
         public bool Inside(Vector2 pt)
@@ -467,14 +467,13 @@ namespace Sol.Body
 				if(!hitamt.HasValue)
 				{
 					hitamt = curhit;
-					// The push is ranked by its length along backdir. Later hits store the
-					// projected vector itself, not the full push.
+					// The push is ranked by its length along backdir, and the full push of the
+					// deepest hit is kept.
 					maxbackdist = Vector2P.Project(curhit.Value,backdir).Length();
 				}
 				else
 				{
-					curhit = Vector2P.Project(curhit.Value,backdir);
-					float x = curhit.Value.Length();
+					float x = Vector2P.Project(curhit.Value,backdir).Length();
 					if (x > maxbackdist)
 					{
 						hitamt = curhit;

@@ -274,9 +274,9 @@ namespace Sol.Body
                     cangle = forward;
                 }
             }
-            // The smallest overlap times its axis gives the push-out vector; it stays zero if no
-            // axis faced backward.
-            return min * cangle;
+            // The smallest overlap times its axis gives the push-out vector; it is zero if no
+            // axis faced backward, as when the centres coincide.
+            return min == float.MaxValue ? Vector2.Zero : min * cangle;
         }
 
         public Nullable<Vector2> Collide(CircleHL hit)

@@ -45,7 +45,7 @@ namespace Sol.Shader {
 					}
 				}
 
-				noisetex = new Texture2D(device, wh, wh, 1, TextureUsage.None, device.DisplayMode.Format);
+				noisetex = new Texture2D(device, wh, wh, 1, TextureUsage.None, SurfaceFormat.Color);
 				noisetex.SetData(data);
 
 				param_noisetex = effect.Parameters["noisetex"];

@@ -17,6 +17,11 @@ namespace Sol.Shader
         public Effect effect;
         public RenderTarget2D disttar;
         public RenderTarget2D colortar;
+        /// <summary>
+        /// The other color target: a pass that reads colortex draws into this one, which then
+        /// becomes colortar.
+        /// </summary>
+        public RenderTarget2D swaptar;
         public RenderTarget2D oldtar;
 
         public Texture2D disttex;
@@ -43,6 +48,7 @@ namespace Sol.Shader
             // screen surface.
             disttar = Shader.NewRenderTarget2D(gd, gd.DisplayMode.Format);
             colortar = Shader.NewRenderTarget2D(gd, gd.DisplayMode.Format);
+            swaptar = Shader.NewRenderTarget2D(gd, gd.DisplayMode.Format);
 
             disttex = Shader.NewTexture2D(disttar);
             colortex = Shader.NewTexture2D(colortar);
@@ -99,11 +105,12 @@ namespace Sol.Shader
             GraphicsDevice gd = game.gd;
             // Called after DrawDist, so oldtar still holds the target DrawDist replaced; this one
             // is not saved here.
+            Shader.Swap(ref colortar, ref swaptar);
             gd.SetRenderTarget(0, colortar);
             game.batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
                 effect.Begin();
                     effect.CurrentTechnique.Passes[1].Begin();
-                        // Pass 1 redraws the last color frame into its own target, carrying the
+                        // Pass 1 redraws the last color frame into the other target, carrying the
                         // background over from one frame to the next.
                         game.batch.Draw(colortex, new Vector2(0, 0), Color.White);
                     effect.CurrentTechnique.Passes[1].End();
@@ -138,6 +145,7 @@ namespace Sol.Shader
             disttex = disttar.GetTexture();
             colortex = colortar.GetTexture();
 
+            Shader.Swap(ref colortar, ref swaptar);
             gd.SetRenderTarget(0, colortar);
             // Pass 2 reads this parameter, so it must be set before effect.Begin.
             param_disttex.SetValue(disttex);

@@ -12,6 +12,7 @@ namespace Sol.Shader
         BkgShader cmn;
         public RenderTarget2D disttar;
         public RenderTarget2D colortar;
+        public RenderTarget2D swaptar;
         public RenderTarget2D oldtar;
 
         public Texture2D disttex;
@@ -25,6 +26,7 @@ namespace Sol.Shader
             // distortion buffer, which uses the display format.
             disttar = Shader.NewRenderTarget2D(gd, SurfaceFormat.HalfVector2, width, height);
             colortar = Shader.NewRenderTarget2D(gd, gd.DisplayMode.Format, width, height);
+            swaptar = Shader.NewRenderTarget2D(gd, gd.DisplayMode.Format, width, height);
 
             disttex = Shader.NewTexture2D(disttar);
             colortex = Shader.NewTexture2D(colortar);
@@ -61,7 +63,8 @@ namespace Sol.Shader
         {
             GraphicsDevice gd = cmn.game.gd;
             // Must follow BakeDist, which saved oldtar; pass 1 copies the previous baked color
-            // forward.
+            // forward into the other target.
+            Shader.Swap(ref colortar, ref swaptar);
             gd.SetRenderTarget(0, colortar);
             cmn.game.batch.Begin(SpriteBlendMode.None, SpriteSortMode.Deferred, SaveStateMode.None);
                 cmn.effect.Begin();
@@ -82,6 +85,7 @@ namespace Sol.Shader
             disttex = disttar.GetTexture();
             colortex = colortar.GetTexture();
 
+            Shader.Swap(ref colortar, ref swaptar);
             gd.SetRenderTarget(0, colortar);
             // This sets the parameter on the shared effect, so it also changes what BkgShader's
             // next pass 2 reads unless that pass sets it again.

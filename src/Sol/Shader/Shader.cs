@@ -48,6 +48,15 @@ namespace Sol.Shader {
 				);
 		}
 		/// <summary>
+		/// Exchanges two targets, so that a pass draws into one while it reads the texture of the
+		/// other: a texture cannot be sampled while its target is bound.
+		/// </summary>
+		public static void Swap(ref RenderTarget2D a, ref RenderTarget2D b) {
+			RenderTarget2D last = a;
+			a = b;
+			b = last;
+		}
+		/// <summary>
 		/// Creates a texture matching a target's size and format, for copying target contents.
 		/// </summary>
 		public static Texture2D NewTexture2D(RenderTarget2D target) {

@@ -191,9 +191,9 @@ namespace Sol.State
 			base.Update(gameTime);
 		}
 		protected override void Draw(GameTime gameTime) {
-			int i = scenes.Count - 1;
+			int i = Math.Max(scenes.Count - 1, 0);
 			// Drawing starts from the topmost opaque scene (or the bottom one) and goes up, so
-			// covered scenes are skipped.
+			// covered scenes are skipped; an empty stack draws nothing.
 			while (i > 0 && !scenes[i].Opaque()) {
 				i--;
 			}
@@ -229,7 +229,8 @@ namespace Sol.State
 			BinaryWriter writer = null;
 			try {
 				string filename = Path.Combine(storageContainer.Path, this.savefile);
-				stream = File.Open(filename, FileMode.Create);
+				// The save is written to memory first, so a failure leaves the earlier file whole.
+				stream = new MemoryStream();
 				writer = new BinaryWriter(stream);
 				writer.Write("Unseen Save Data:");
 				this.SaveScenes(writer);
@@ -237,6 +238,7 @@ namespace Sol.State
 				// registered.
 				writer.Write((byte)255);
 				writer.Flush();
+				File.WriteAllBytes(filename, ((MemoryStream)stream).ToArray());
 			}
 			catch {
 			}
@@ -267,26 +269,29 @@ namespace Sol.State
 			StorageContainer storageContainer = std.OpenContainer("Unseen");
 			Stream stream = null;
 			BinaryReader binaryReader = null;
+			int count = this.scenes.Count;
 			try {
 				string filename = Path.Combine(storageContainer.Path, this.savefile);
 				stream = File.Open(filename, FileMode.Open);
 				binaryReader = new BinaryReader(stream);
 				string header = binaryReader.ReadString();
 				if (header != "Unseen Save Data:") {
-					// A wrong header leaves the current scenes untouched; they are closed and
-					// cleared only after the header matches.
+					// A wrong header or a failed read leaves the current scenes untouched: the
+					// loaded scenes are pushed above them, and the current ones are closed and
+					// removed only once the whole file has been read.
 					return;
 				}
-				for (int i = this.scenes.Count - 1; i >= 0; i--) {
-					this.scenes[i].Close();
-				}
-				this.scenes.Clear();
 				byte index;
 				while ((index = binaryReader.ReadByte()) != 255) {
 					this.LoadScene(binaryReader, index);
 				}
+				for (int i = count - 1; i >= 0; i--) {
+					this.scenes[i].Close();
+				}
+				this.scenes.RemoveRange(0, count);
 			}
 			catch {
+				this.scenes.RemoveRange(count, this.scenes.Count - count);
 			}
 			finally {
 				if (binaryReader != null) {
@@ -300,7 +305,7 @@ namespace Sol.State
 		}
 		public bool LoadScene(BinaryReader file, byte index) {
 			// Scene types must have a public parameterless constructor. The scene is pushed before
-			// Load runs, so a failed read leaves it on the stack.
+			// Load runs, so a Load that returns false leaves it on the stack.
 			Scene scene = (Scene)this.scenetypes[(int)index].GetConstructor(Type.EmptyTypes).Invoke(null);
 			this.scenes.Add(scene);
 			return scene.Load(file);
