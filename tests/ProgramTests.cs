@@ -19,6 +19,19 @@ public class ProgramTests
 					return true;
 		return false;
 	}
+	/// <summary>
+	/// Draws seven short frames of a digit phase and counts those with the digit on screen.
+	/// </summary>
+	static int DigitFrames(Headless m)
+	{
+		int shown = 0;
+		for (int i = 0; i < 7; i++)
+		{
+			m.Frame(0.02f, true);
+			shown += Ink(m, 699, 523, 3, 5) ? 1 : 0;
+		}
+		return shown;
+	}
 
 	[Fact]
 	public void TitleNumbersTheTestAfterTheLastDataFile()
@@ -81,13 +94,7 @@ public class ProgramTests
 			Assert.Equal(-1, test.data[1].numhit);
 			while (test.trial < 3)
 				m.Frame(0.1f, false);
-			int shown = 0;
-			for (int i = 0; i < 7; i++)
-			{
-				m.Frame(0.02f, true);
-				shown += Ink(m, 699, 523, 3, 5) ? 1 : 0;
-			}
-			Assert.Equal(test.thisfdisp, shown);
+			Assert.Equal(test.thisfdisp, DigitFrames(m));
 			while (m.Top == test)
 				m.Frame(0.1f, false);
 			Assert.IsType<Results>(m.Top);
@@ -191,13 +198,7 @@ public class ProgramTests
 			for (int i = 0; i < 230 && fresh.thisnum < 0; i++)
 				m.Frame(0.1f, false);
 			Assert.InRange(fresh.thisnum, 0, 9);
-			int shown = 0;
-			for (int i = 0; i < 7; i++)
-			{
-				m.Frame(0.02f, true);
-				shown += Ink(m, 699, 523, 3, 5) ? 1 : 0;
-			}
-			Assert.Equal(fresh.thisfdisp, shown);
+			Assert.Equal(fresh.thisfdisp, DigitFrames(m));
 			looping.control = true;
 			looping.data.Add(new TestData(3, 8, 6, 1, 2));
 			MemoryStream saved = new MemoryStream();
