@@ -79,6 +79,8 @@ public class ProgramTests
 	{
 		using (Headless m = new Headless(new TestMain()))
 		{
+			// Instructions loads the background picture before it starts a test.
+			new Instructions().LoadContent();
 			Tester test = new Tester();
 			m.AddScene(test);
 			while (test.trial < 0)
