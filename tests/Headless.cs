@@ -19,7 +19,7 @@ public class Headless : Manager, IDisposable
 	public Headless(params Scene[] start) : base(true)
 	{
 		TestMain.uniqueid = 0;
-		Tester.citup = false;
+		Tester.forcecontrol = false;
 		Clean();
 		foreach (Scene s in start)
 			AddScene(s);

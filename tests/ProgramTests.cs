@@ -57,7 +57,7 @@ public class ProgramTests
 			Assert.IsType<Instructions>(m.Top);
 			m.Wait(0.6f);
 			m.Frame(Keys.OemTilde);
-			Assert.True(Tester.citup);
+			Assert.True(Tester.forcecontrol);
 			m.Frame(Keys.Space);
 			m.Wait(0.6f);
 			Tester test = Assert.IsType<Tester>(m.Top);

@@ -15,7 +15,7 @@ namespace SP_Experiment3
 		public const int ntrials = 25, nwait = 2, numframesdispnum = 5;
 		public const float nt1 = 7, nt2 = 4, nspeed = 200;
 
-		public static bool citup;
+		public static bool forcecontrol;
 
 		public static Texture2D bkgimg;
 
@@ -44,9 +44,9 @@ namespace SP_Experiment3
 
 		public override void LoadContent()
 		{
-			// About one run in five, or every run when citup is set, is a control with no moving
-			// stimulus.
-			control = (citup || (rand.NextDouble() < 0.2f));
+			// About one run in five, or every run when forcecontrol is set, is a control with no
+			// moving stimulus.
+			control = (forcecontrol || (rand.NextDouble() < 0.2f));
 		}
 
 

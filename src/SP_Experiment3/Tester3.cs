@@ -18,7 +18,7 @@ namespace SP_Experiment3 {
 		public const float nt1 = 7f, nt2 = 4f;
 		public const float nspeed = 200f;
 		public static Texture2D bkgimg = null;
-		public static bool citup = false;
+		public static bool forcecontrol = false;
 		
 		public bool control, loaded;
 		
@@ -35,9 +35,10 @@ namespace SP_Experiment3 {
 		
 		public Tester3() {}
 		public override void LoadContent() {
-			// About one run in five is a control, and every run is a control when citup is set.
-			// The choice is made once per scene instance, so restarting with F1 makes a new draw.
-			control = citup || rand.NextDouble() < 0.2;
+			// About one run in five is a control, and every run is a control when forcecontrol is
+			// set. The choice is made once per scene instance, so restarting with F1 makes a new
+			// draw.
+			control = forcecontrol || rand.NextDouble() < 0.2;
 		}
 		public override bool UpdateInput(bool changed) {
 			if(game.KeyHit(XInput.Keys.Escape))

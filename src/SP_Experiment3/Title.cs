@@ -158,7 +158,7 @@ left eye (rightmost in the image).";
 					nextstep = true;
 				}
 				else if (game.KeyHit(Keys.OemTilde))
-					Tester.citup = !Tester.citup;
+					Tester.forcecontrol = !Tester.forcecontrol;
 			}
 			return true;
 		}
@@ -206,7 +206,7 @@ left eye (rightmost in the image).";
 			game.batch.DrawString(game.unifont40, "Instructions", new Vector2(50,50), c2);
 			game.batch.DrawString(game.unifont, instr1, new Vector2(50,150), c2);
 			game.batch.DrawString(game.unifont, "arrows to select, space to begin.", new Vector2(100,820), c2);
-			if (Tester.citup)
+			if (Tester.forcecontrol)
 				game.batch.DrawString(game.unifont, "--control--", new Vector2(100,845), c2);
 			game.batch.DrawString(game.unifont40, "Begin Examination", new Vector2(100,850), c2);
 			game.batch.DrawString(game.unifont40, "Return to Menu", new Vector2(100,920), c2);
