@@ -67,7 +67,7 @@ public class BodyTests
 		parent.AddBody(square, Vector2.Zero);
 		parent.rot = MathHelper.Pi / 2;
 		parent.Update();
-		Near(new Vector2(10, 3), child.data1[0].Position);
+		Near(new Vector2(10, 3), child.circles[0].Position);
 		Assert.True(parent.Inside(new Vector2(10, 3.5f)));
 		Assert.False(parent.Inside(new Vector2(10, 5)));
 		Assert.Equal(1.5f, parent.Raycast(new Vector2(7.5f, 0), Vector2.UnitX), 4);

@@ -180,9 +180,9 @@ namespace Sol.Body
 	//Collection class for groups of hierachical circles
 	public class Rigid
 	{
-		public List<Rigid> data0 = new List<Rigid>();
-		public List<CircleHL> data1 = new List<CircleHL>();
-		public List<ConvexHL> data2 = new List<ConvexHL>();
+		public List<Rigid> children = new List<Rigid>();
+		public List<CircleHL> circles = new List<CircleHL>();
+		public List<ConvexHL> convexes = new List<ConvexHL>();
 
 
 		public Vector2 pos;
@@ -218,14 +218,14 @@ namespace Sol.Body
 		{
 			// Child trees are transformed before they recurse, so each level sees its parent's
 			// fresh world matrix.
-			foreach(Rigid body in data0)
+			foreach(Rigid body in children)
 			{
 				body.Transform(world, wrot);
 				body.Regroup();
 			}
-			foreach(CircleHL body in data1)
+			foreach(CircleHL body in circles)
 				body.Transform(world, wrot);
-			foreach(ConvexHL body in data2)
+			foreach(ConvexHL body in convexes)
 				body.Transform(world, wrot);
 		}
 
@@ -235,12 +235,12 @@ namespace Sol.Body
 			// Only the direct circles and convex shapes are overwritten; child trees and this
 			// node's own matrices are left unchanged.
 			pos = Vector2.Zero;
-			foreach(CircleHL body in data1)
+			foreach(CircleHL body in circles)
 			{
 				body.world = world;
 				body.wrot = wrot;
 			}
-			foreach(ConvexHL body in data2)
+			foreach(ConvexHL body in convexes)
 			{
 				body.world = world;
 				body.wrot = wrot;
@@ -268,19 +268,19 @@ namespace Sol.Body
 		//Adds a new body with a controlling interface into the body collection
 		public void AddBody(Circle body, Vector2 position)
 		{
-			data1.Add(new CircleHL(body, position));
+			circles.Add(new CircleHL(body, position));
 		}
 
 		//Adds a new convex body into the body collection
 		public void AddBody(Convex body, Vector2 position)
 		{
-			data2.Add(new ConvexHL(body,position));
+			convexes.Add(new ConvexHL(body,position));
 		}
 
 		//Adds a new hierarchical tree into the branch structure
 		public void AddBody(Rigid body)
 		{
-			data0.Add(body);
+			children.Add(body);
 		}
 
 		public Rectangle GetBBox()
@@ -291,13 +291,13 @@ namespace Sol.Body
 		//Determines if a point is contained within this structure
 		public bool Inside(Vector2 pt)
 		{
-			foreach(CircleHL body in data1)
+			foreach(CircleHL body in circles)
 				if(body.Inside(pt))
 					return true;
-			foreach(ConvexHL body in data2)
+			foreach(ConvexHL body in convexes)
 				if (body.Inside(pt))
 					return true;
-			foreach (Rigid body in data0)
+			foreach (Rigid body in children)
 				if (body.Inside(pt))
 					return true;
 			return false;
@@ -307,11 +307,11 @@ namespace Sol.Body
         public float Raycast(Vector2 pt, Vector2 dir)
         {
             float max = float.MaxValue;
-            foreach (CircleHL body in data1)
+            foreach (CircleHL body in circles)
                 max = Math.Min(max, body.Raycast(pt, dir));
-            foreach (ConvexHL body in data2)
+            foreach (ConvexHL body in convexes)
                 max = Math.Min(max, body.Raycast(pt, dir));
-            foreach (Rigid body in data0)
+            foreach (Rigid body in children)
                 max = Math.Min(max, body.Raycast(pt, dir));
             return max;
         }
@@ -319,39 +319,39 @@ namespace Sol.Body
 		//checks if this body structure has impacted with another body structure
 		public bool Hit(Rigid hit)
 		{
-			foreach(CircleHL circ in data1)
+			foreach(CircleHL circ in circles)
 			{
-				foreach(CircleHL circ2 in hit.data1)
+				foreach(CircleHL circ2 in hit.circles)
 				{
 					Vector2? v = circ.Collide(circ2);
 					if(v.HasValue)
 						return true;
 				}
-				foreach(ConvexHL conv in hit.data2)
+				foreach(ConvexHL conv in hit.convexes)
 				{
 					Vector2? v = circ.Collide(conv);
 					if(v.HasValue)
 						return true;
 				}
 			}
-			foreach(ConvexHL conv in data2)
+			foreach(ConvexHL conv in convexes)
 			{
-				foreach(CircleHL circ in hit.data1)
+				foreach(CircleHL circ in hit.circles)
 				{
 					Vector2? v = conv.Collide(circ);
 					if (v.HasValue) 
 						return true;
 				}
-				foreach (ConvexHL conv2 in hit.data2)
+				foreach (ConvexHL conv2 in hit.convexes)
 					if (conv.Collide(conv2).HasValue) 
 						return true;
 			}
 			// Child trees on both sides are checked recursively, so any leaf pair overlapping
 			// anywhere in either tree counts.
-			foreach (Rigid body in hit.data0)
+			foreach (Rigid body in hit.children)
 				if (Hit(body))
 					return true;
-			foreach (Rigid body in data0)
+			foreach (Rigid body in children)
 				if (body.Hit(hit))
 					return true;
 			return false;
@@ -364,21 +364,21 @@ namespace Sol.Body
 			Vector2 v = Vector2.Zero;
 			// Only this tree's leaves against hit's convex shapes are tested, and circles on the
 			// hit side are ignored.
-			foreach(CircleHL circ in data1)
-				foreach(ConvexHL conv in hit.data2)
+			foreach(CircleHL circ in circles)
+				foreach(ConvexHL conv in hit.convexes)
 					ResolveCollision(ref ans, ref v, circ.Collide(conv));
-			foreach(ConvexHL conv in data2)
-				foreach(ConvexHL conv2 in hit.data2)
+			foreach(ConvexHL conv in convexes)
+				foreach(ConvexHL conv2 in hit.convexes)
 					ResolveCollision(ref ans, ref v, conv.Collide(conv2));
 			return ans;
 		}
 		public void Collide(Rigid hit, ref Vector2? hitamt, ref Vector2 hitdir)
 		{
-			foreach(CircleHL circ in data1)
-				foreach(ConvexHL conv in hit.data2)
+			foreach(CircleHL circ in circles)
+				foreach(ConvexHL conv in hit.convexes)
 					ResolveCollision(ref hitamt, ref hitdir, circ.Collide(conv));
-			foreach(ConvexHL conv in data2)
-				foreach(ConvexHL conv2 in hit.data2)
+			foreach(ConvexHL conv in convexes)
+				foreach(ConvexHL conv2 in hit.convexes)
 					ResolveCollision(ref hitamt, ref hitdir, conv.Collide(conv2));
 		}
 
@@ -414,11 +414,11 @@ namespace Sol.Body
 		//Finds the largest collision with another body structure and counts the collisions
 		public void MaxHit(Rigid hit, ref Vector2? hitamt, ref int hitcount)
 		{
-			foreach(CircleHL circ in data1)
-				foreach(ConvexHL conv in hit.data2)
+			foreach(CircleHL circ in circles)
+				foreach(ConvexHL conv in hit.convexes)
 					ResolveMaxHit(ref hitamt, ref hitcount, circ.Collide(conv));
-			foreach(ConvexHL conv in data2)
-				foreach(ConvexHL conv2 in hit.data2)
+			foreach(ConvexHL conv in convexes)
+				foreach(ConvexHL conv2 in hit.convexes)
 					ResolveMaxHit(ref hitamt, ref hitcount,conv.Collide(conv2));
 		}
 		public void ResolveMaxHit(ref Vector2? hitamt, ref int hitcount, Vector2? curhit)
@@ -444,18 +444,18 @@ namespace Sol.Body
 		{
 			Vector2? ans = null;
 			float v = 0;
-			foreach(CircleHL circ in data1)
+			foreach(CircleHL circ in circles)
 			{
-				foreach(CircleHL circ2 in hit.data1)
+				foreach(CircleHL circ2 in hit.circles)
 					ResolveCollision(ref ans, ref v, circ.Collide(circ2), backdir);
-				foreach(ConvexHL conv in hit.data2)
+				foreach(ConvexHL conv in hit.convexes)
 					ResolveCollision(ref ans, ref v , circ.Collide(conv), backdir);
 			}
-			foreach(ConvexHL conv in data2)
+			foreach(ConvexHL conv in convexes)
 			{
-				foreach(CircleHL circ in hit.data1)
+				foreach(CircleHL circ in hit.circles)
 					ResolveCollision(ref ans, ref v, conv.Collide(circ), backdir);
-				foreach(ConvexHL conv2 in hit.data2)
+				foreach(ConvexHL conv2 in hit.convexes)
 					ResolveCollision(ref ans, ref v, conv.Collide(conv2), backdir);
 			}
 			return ans;
@@ -486,7 +486,7 @@ namespace Sol.Body
 		//draws this structure with the primitive drawer
 		public void Draw(PrimitiveDraw pdraw)
 		{
-			foreach (Rigid body in data0)
+			foreach (Rigid body in children)
 				body.Draw(pdraw);
 			pdraw.Begin(PrimitiveType.LineStrip);
 			pdraw.AddVertex(new Vector3(pos.X - 3, pos.Y - 3, 0), Color.White);
@@ -497,25 +497,25 @@ namespace Sol.Body
 			pdraw.End();
 			{
 				int n, b,co,i;
-				int count = data1.Count;
-				int count2 = data2.Count;
+				int count = circles.Count;
+				int count2 = convexes.Count;
 				for (n = 0; n < count; n++)
 				{
 					// Colours run red to green to blue across the index. An empty list never
 					// enters the loop, so there is no division by zero.
 					pdraw.Circle(new Color((count - n) / (float)count, 1 - 2 * Math.Abs(n - count / 2) / (float)count, n / (float)count),
-						new Vector3(data1[n].Position, 0), (int)data1[n].Radius, (int)data1[n].Radius, 1);
+						new Vector3(circles[n].Position, 0), (int)circles[n].Radius, (int)circles[n].Radius, 1);
 				}
 				for (n = 0; n < count2; n++)
 				{
-					co = data2[n].shape.n;
+					co = convexes[n].shape.n;
 					pdraw.Begin(PrimitiveType.LineStrip);
 					for (i = 0; i < co; i++)
-						pdraw.AddVertex(new Vector3(data2[n].Vertex(i),0),
+						pdraw.AddVertex(new Vector3(convexes[n].Vertex(i),0),
 							new Color((co - i) / (float)co, 1 - 2 * Math.Abs(i - co / 2) / (float)co, i / (float)co));
 					// Closes the outline back to the first vertex in red to mark where the winding
 					// begins.
-					pdraw.AddVertex(new Vector3(data2[n].Vertex(0), 0), Color.Red);
+					pdraw.AddVertex(new Vector3(convexes[n].Vertex(0), 0), Color.Red);
 					pdraw.End();
 				}
 			}
@@ -531,21 +531,21 @@ namespace Sol.Body
 			pdraw.End();
 
 			int n, b;
-			int count = data1.Count;
-			int count2 = data2.Count;
+			int count = circles.Count;
+			int count2 = convexes.Count;
 			for (n = 0; n < count; n++)
 			{
 				pdraw.Circle(new Color((count - n) / (float)count, 1 - 2 * Math.Abs(n - count / 2) / (float)count, n / (float)count), 
-					new Vector3(data1[n].pos, 0), (int)data1[n].Radius, 30, 1);
+					new Vector3(circles[n].pos, 0), (int)circles[n].Radius, 30, 1);
 			}
 			for(n = 0; n < count2; n++)
 			{
-				count = data2[n].shape.n;
+				count = convexes[n].shape.n;
 				pdraw.Begin(PrimitiveType.LineStrip);
 				for(b = 0; b < count; b++)
-					pdraw.AddVertex(new Vector3(data2[n].shape.vx[b],0),
+					pdraw.AddVertex(new Vector3(convexes[n].shape.vx[b],0),
 						new Color((count - b) / (float)count, 1 - 2 * Math.Abs(b - count / 2) / (float)count, b / (float)count));
-				pdraw.AddVertex(new Vector3(data2[n].shape.vx[0],0), Color.Red);
+				pdraw.AddVertex(new Vector3(convexes[n].shape.vx[0],0), Color.Red);
 				pdraw.End();
 			}
 		}
