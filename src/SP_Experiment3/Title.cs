@@ -224,7 +224,7 @@ left eye (rightmost in the image).";
 			
 			// The stripe phase flips every 5 units of t (0.1 s). For example, t = -7.5 gives
 			// (int)t = -7, -7/5 = -1, -1%2 = -1, so it is false.
-			bool blah = (((int)t / 5)%2) == 0;
+			bool alt = (((int)t / 5)%2) == 0;
 			
 			Vector3 cp = new Vector3(1175,175,0);
 			
@@ -233,16 +233,16 @@ left eye (rightmost in the image).";
 			// steadily inward.
 			float rad = t%5+100;
 			
-			for (int k=0; k!=20; k++)
+			for (int k=0; k!=Tester.nsections; k++)
 			{
 				game.pdraw.Circle(c1, cp, rad, 80);
 				
 				// Neighbouring rings use opposite arc parity, which gives a checkerboard of 16
 				// sectors of 22.5° each.
-				int qq = blah ? (k%2) : (1-(k%2));
+				int offs = alt ? (k%2) : (1-(k%2));
 				
-				for(int j=0; j!=8; j++)
-					game.pdraw.Arc(c2, (2*j+qq)*360f/16, (2*j+qq+1)*360f/16, cp, (int)rad, 80);
+				for(int j=0; j!=Tester.nspokes/2; j++)
+					game.pdraw.Arc(c2, (2*j+offs)*360f/Tester.nspokes, (2*j+offs+1)*360f/Tester.nspokes, cp, (int)rad, 80);
 				
 				// 20 rings 5 apart reach down to a radius between -5 and 0.
 				rad -= 5;
