@@ -165,7 +165,7 @@ namespace SP_Experiment3
 				if (nextbkg == 1)
 				{
 					game.pdraw.Circle(Color.Black, pos, 250f, 80, 2);
-					game.pdraw.Circle(Color.Black, pos, nspeed, 80, 2);
+					game.pdraw.Circle(Color.Black, pos, 200f, 80, 2);
 					game.pdraw.Circle(Color.Black, pos, 150f, 80, 2);
 					game.pdraw.Circle(Color.Black, pos, 100f, 80, 2);
 					game.pdraw.Circle(Color.Black, pos, 50f, 80, 2);

@@ -119,7 +119,7 @@ namespace SP_Experiment3 {
 				if(nextbkg == 1)
 				{
 					game.pdraw.Circle(Color.Black, pos, 250, 80, 2);
-					game.pdraw.Circle(Color.Black, pos, nspeed, 80, 2);
+					game.pdraw.Circle(Color.Black, pos, 200, 80, 2);
 					game.pdraw.Circle(Color.Black, pos, 150, 80, 2);
 					game.pdraw.Circle(Color.Black, pos, 100, 80, 2);
 					game.pdraw.Circle(Color.Black, pos, 50, 80, 2);
