@@ -196,21 +196,21 @@ namespace Sol
 			pos = 0;
 		}
 
-		private void SplitStrip(int magicNum)
+		private void SplitStrip(int shared)
 		{
-			device.DrawUserPrimitives<VertexPositionColor>(ptype, vdata, 0, pos - magicNum);
+			device.DrawUserPrimitives<VertexPositionColor>(ptype, vdata, 0, pos - shared);
 
             // Moves the last vertex (line strip) or the last two (triangle strip) to the front, so
             // the next draw carries on from them.
-            vdata[0].Position = vdata[pos - magicNum].Position;
-            vdata[0].Color = vdata[pos - magicNum].Color;
+            vdata[0].Position = vdata[pos - shared].Position;
+            vdata[0].Color = vdata[pos - shared].Color;
             if (ptype == PrimitiveType.TriangleStrip)
             {
                 vdata[1].Position = vdata[pos - 1].Position;
                 vdata[1].Color = vdata[pos - 1].Color;
             }
 
-			pos = magicNum;
+			pos = shared;
 		}
 
 		private void SplitFan()

@@ -153,22 +153,22 @@ namespace Sol {
 		}
 
 		/// <summary>
-		/// Draws the strip so far, then copies the last magicNum vertices to the start so the next
-		/// batch continues from them. With a full 600-vertex triangle strip, 598 triangles are
+		/// Draws the strip so far, then copies the last shared vertices to the start so the next batch
+		/// continues from them. With a full 600-vertex triangle strip, 598 triangles are
 		/// drawn and vertices 598 and 599 become 0 and 1, with their position, texture coordinate
 		/// and colour.
 		/// </summary>
-		void SplitStrip(int magicNum) {
-			device.DrawUserPrimitives<VertexPositionColorTexture>(ptype, vdata, 0, pos - magicNum);
-			vdata[0].Position = vdata[pos-magicNum].Position;
-			vdata[0].TextureCoordinate = vdata[pos - magicNum].TextureCoordinate;
-			vdata[0].Color = vdata[pos - magicNum].Color;
+		void SplitStrip(int shared) {
+			device.DrawUserPrimitives<VertexPositionColorTexture>(ptype, vdata, 0, pos - shared);
+			vdata[0].Position = vdata[pos-shared].Position;
+			vdata[0].TextureCoordinate = vdata[pos - shared].TextureCoordinate;
+			vdata[0].Color = vdata[pos - shared].Color;
 			if(ptype == PrimitiveType.TriangleStrip) {
 				vdata[1].Position = vdata[pos-1].Position;
 				vdata[1].TextureCoordinate = vdata[pos - 1].TextureCoordinate;
 				vdata[1].Color = vdata[pos - 1].Color;
 			}
-			pos = magicNum;
+			pos = shared;
 		}
 		/// <summary>
 		/// Keeps vertex 0 as the fan centre and moves the last rim vertex to slot 1, so the next
