@@ -72,9 +72,8 @@ namespace Sol
             // texture coordinate change.
             vdatatex = new VertexPositionColorTexture[] { new VertexPositionColorTexture(), new VertexPositionColorTexture(), new VertexPositionColorTexture(), new VertexPositionColorTexture() };
 
-            VertexPositionColorTexture[] temp = vdatatex;
             // Vertex colour multiplies the texture, so white leaves the texture colours unchanged.
-            temp[0].Color = temp[1].Color = temp[2].Color = temp[3].Color = Color.White;
+            vdatatex[0].Color = vdatatex[1].Color = vdatatex[2].Color = vdatatex[3].Color = Color.White;
 
 			beffect = new BasicEffect(device, null);
 			beffect.VertexColorEnabled = true;
@@ -239,7 +238,7 @@ namespace Sol
 				double angle = i * delta;
 				AddVertex(new Vector3(pos.X + (float)(radius * Math.Cos(angle)), pos.Y + (float)(radius * Math.Sin(angle)), 0), c);
 			}
-			AddVertex(new Vector3(pos.X + (float)(radius), pos.Y, 0), c);
+			AddVertex(new Vector3(pos.X + radius, pos.Y, 0), c);
 			#endregion
 			End();
 		}
@@ -255,7 +254,7 @@ namespace Sol
             double angle = i * delta;
             AddVertex(new Vector3(pos.X + (float)(radius * Math.Cos(angle)), pos.Y + (float)(radius * Math.Sin(angle)), 0), c2);
          }
-         AddVertex(new Vector3(pos.X + (float)(radius), pos.Y, 0), c2);
+         AddVertex(new Vector3(pos.X + radius, pos.Y, 0), c2);
          #endregion
          End();
       }
@@ -288,8 +287,8 @@ namespace Sol
 
 	        }
 
-            AddVertex(new Vector3(pos.X + (float)(dx), pos.Y, 0), c);
-            AddVertex(new Vector3(pos.X + (float)(radius), pos.Y, 0), c);
+            AddVertex(new Vector3(pos.X + dx, pos.Y, 0), c);
+            AddVertex(new Vector3(pos.X + radius, pos.Y, 0), c);
 
             End();
         }

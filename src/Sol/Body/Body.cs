@@ -322,26 +322,17 @@ namespace Sol.Body
 			foreach(CircleHL circ in circles)
 			{
 				foreach(CircleHL circ2 in hit.circles)
-				{
-					Vector2? v = circ.Collide(circ2);
-					if(v.HasValue)
+					if(circ.Collide(circ2).HasValue)
 						return true;
-				}
 				foreach(ConvexHL conv in hit.convexes)
-				{
-					Vector2? v = circ.Collide(conv);
-					if(v.HasValue)
+					if(circ.Collide(conv).HasValue)
 						return true;
-				}
 			}
 			foreach(ConvexHL conv in convexes)
 			{
 				foreach(CircleHL circ in hit.circles)
-				{
-					Vector2? v = conv.Collide(circ);
-					if (v.HasValue) 
+					if (conv.Collide(circ).HasValue) 
 						return true;
-				}
 				foreach (ConvexHL conv2 in hit.convexes)
 					if (conv.Collide(conv2).HasValue) 
 						return true;
@@ -403,8 +394,7 @@ namespace Sol.Body
 				}
 				else
 				{
-					Vector2 x = Vector2P.InvProject(curhit.Value, hitdir);
-					hitamt += x;
+					hitamt += Vector2P.InvProject(curhit.Value, hitdir);
 					pos += curhit.Value;
 					Update();
 				}
@@ -496,7 +486,7 @@ namespace Sol.Body
 			pdraw.AddVertex(new Vector3(pos.X - 3, pos.Y - 3, 0), Color.White);
 			pdraw.End();
 			{
-				int n, b,co,i;
+				int n,co,i;
 				int count = circles.Count;
 				int count2 = convexes.Count;
 				for (n = 0; n < count; n++)

@@ -211,7 +211,7 @@ namespace Sol.Body
         /// <summary>
         /// Determines what projection is the furthest away from causing a collison with another shape.
         /// </summary>
-        public Nullable<Vector2> Collide(ConvexHL hit)
+        public Vector2? Collide(ConvexHL hit)
         {
             int i;
             float lj, l1;
@@ -279,11 +279,11 @@ namespace Sol.Body
             return min == float.MaxValue ? Vector2.Zero : min * cangle;
         }
 
-        public Nullable<Vector2> Collide(CircleHL hit)
+        public Vector2? Collide(CircleHL hit)
         {
-            Nullable<Vector2> c = hit.Collide(this);
+            Vector2? c = hit.Collide(this);
             // Reverses the result so that it is given from this shape's side.
-            return c.HasValue ? -c : default(Nullable<Vector2>);
+            return c.HasValue ? -c : null;
         }
 
         public bool Inside(Vector2 pt)
@@ -322,15 +322,14 @@ namespace Sol.Body
 
         private float HitSide(Vector2 sa, Vector2 sb, Vector2 r, Vector2 dir)
         {
-            Vector2 q = dir;
             Vector2 p = sb - sa;
             // A zero perpendicular product means the ray and edge are parallel and are counted as
             // a miss.
-            float denom = Vector2P.Perp(q, p);
+            float denom = Vector2P.Perp(dir, p);
             if (!denom.Equals(0))
             {
                 Vector2 rp = r - sa;
-                float numer = Vector2P.Perp(q, rp);
+                float numer = Vector2P.Perp(dir, rp);
                 // t1 is the position along the edge, from 0 at sa to 1 at sb; t2 is the position
                 // along the ray in units of dir.
                 float t1 = numer / denom;

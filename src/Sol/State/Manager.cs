@@ -306,7 +306,7 @@ namespace Sol.State
 		public bool LoadScene(BinaryReader file, byte index) {
 			// Scene types must have a public parameterless constructor. The scene is pushed before
 			// Load runs, so a Load that returns false leaves it on the stack.
-			Scene scene = (Scene)this.scenetypes[(int)index].GetConstructor(Type.EmptyTypes).Invoke(null);
+			Scene scene = (Scene)this.scenetypes[index].GetConstructor(Type.EmptyTypes).Invoke(null);
 			this.scenes.Add(scene);
 			return scene.Load(file);
 		}

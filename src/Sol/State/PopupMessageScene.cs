@@ -15,7 +15,7 @@ namespace Sol.State
 			int length = this.text.Length;
 			this.fader.Add(new AnimVar(0.75f, 0.5f, AnimType.Hermite));
 			// Reveals one character per 1/15 s: a 30-character text takes 2 s to type out.
-			this.animtext.Add(new AnimVar((float)length, (float)length / 15f, AnimType.Hermite).Loop(0.5f));
+			this.animtext.Add(new AnimVar(length, length / 15f, AnimType.Hermite).Loop(0.5f));
 		}
 		/// <summary>
 		/// Builds the drawable text and the icon list; each "[code" marker is replaced by spaces
@@ -124,7 +124,7 @@ namespace Sol.State
 						}
 						// W stores the char index at which the icon appears; Draw fades it in over
 						// the next three characters of the typing animation.
-						this.img.Add(new Vector4(pos, glyph, (float)charIndex));
+						this.img.Add(new Vector4(pos, glyph, charIndex));
 						if (!padded) {
 							allText.Append("    ");
 							lineText.Append("    ");
@@ -184,7 +184,7 @@ namespace Sol.State
 			float val = this.animtext.Val;
 			// The fractional part of the typing value fades in the next character over the full
 			// strings drawn below.
-			float frac = val - (float)((int)val);
+			float frac = val - (int)val;
 			if (this.quitting) {
 				// While quitting, alpha is twice the backdrop fade, so text stays fully opaque
 				// until the backdrop is below 0.5.
