@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using Microsoft.Xna.Framework;
 
 
 namespace Sol
@@ -54,17 +55,17 @@ namespace Sol
 		{
 			// A quarter period over the run, so cos ends at 0 and sin at 1 when t=time. SE uses
 			// half a period for an S shape.
-			fconst = 3.1415927f/(2*time);
+			fconst = MathHelper.Pi/(2*time);
 			return CalcTrigS;
 		}
 		private Fcn InitTrigE()
 		{
-			fconst = 3.1415927f/(2*time);
+			fconst = MathHelper.Pi/(2*time);
 			return CalcTrigE;
 		}
 		private Fcn InitTrigSE()
 		{
-			fconst = 3.1415927f/time;
+			fconst = MathHelper.Pi/time;
 			return CalcTrigSE;
 		}
 		private Fcn InitHermite()
