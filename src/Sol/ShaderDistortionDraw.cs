@@ -153,8 +153,8 @@ namespace Sol {
 		}
 
 		/// <summary>
-		/// Draws the strip so far, then copies the last shared vertices to the start so the next batch
-		/// continues from them. With a full 600-vertex triangle strip, 598 triangles are
+		/// Draws the strip so far, then copies the last shared vertices to the start so the next
+		/// batch continues from them. With a full 600-vertex triangle strip, 598 triangles are
 		/// drawn and vertices 598 and 599 become 0 and 1, with their position, texture coordinate
 		/// and colour.
 		/// </summary>
